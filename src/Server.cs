@@ -181,6 +181,14 @@ namespace server
         [EventHandler("Server:GetTraffic")]
         public void GetTraffic([FromSource] Player player, bool shareforall = true)
         {
+            if (shareforall)
+            {
+                TriggerClientEvent("Client:GetTraffic", traffic.TrafficMultiplier, traffic.PedDensity, traffic.RandomVehicles, traffic.ParkedVehicles, traffic.Trains, traffic.Boats, traffic.CarbageTrucks);
+            }
+            else
+            {
+                TriggerClientEvent(player, "Client:GetTraffic", traffic.TrafficMultiplier, traffic.PedDensity, traffic.RandomVehicles, traffic.ParkedVehicles, traffic.Trains, traffic.Boats, traffic.CarbageTrucks);
+            }
         }
 
         [EventHandler("Server:SetTraffic")]
