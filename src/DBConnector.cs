@@ -50,13 +50,16 @@ namespace server
 
                     dbconnection.Open();
                     command.ExecuteNonQuery();
-                    dbconnection.Close();
 
                     Debug.WriteLine(string.Format("Inserted to table {0}: id: {1}, admin: {2}, bank: {3}, cash: {4}", playersTable, player.playerID, player.isAdmin, player.bank, player.cash));
                 }
                 catch
                 {
                     Debug.WriteLine("error during Inset into " + playersTable + " table");
+                }
+                finally
+                {
+                    dbconnection.Close();
                 }
 
                 return null;         
@@ -82,13 +85,16 @@ namespace server
                 command.Parameters.AddWithValue("@spawnZ", spawn.Z);
                 dbconnection.Open();
                 command.ExecuteNonQuery();
-                dbconnection.Close();
 
                 Debug.WriteLine(string.Format("Inserted to table {0}: type: {1}, position: {2}, spawn: {3}", shopTable, type, position, spawn));
             }
             catch
             {
                 Debug.WriteLine("error during Inset into " + shopTable + " table");
+            }
+            finally
+            {
+                dbconnection.Close();
             }
 
             return null;
@@ -106,9 +112,15 @@ namespace server
             command.Parameters.AddWithValue("@bank", player.bank);
             command.Parameters.AddWithValue("@cash", player.cash);
             command.Parameters.AddWithValue("@userID", player.playerID);
-            dbconnection.Open();
-            command.ExecuteNonQuery();
-            dbconnection.Close();
+            try
+            {
+                dbconnection.Open();
+                command.ExecuteNonQuery();
+            }
+            finally
+            {
+                dbconnection.Close();
+            }
 
             return null;
         }
@@ -135,9 +147,15 @@ namespace server
             command.Parameters.AddWithValue("@spawnY", table.shopSpawn.Y);
             command.Parameters.AddWithValue("@spawnZ", table.shopSpawn.Z);
             command.Parameters.AddWithValue("@shopID", id);
-            dbconnection.Open();
-            command.ExecuteNonQuery();
-            dbconnection.Close();
+            try
+            {
+                dbconnection.Open();
+                command.ExecuteNonQuery();
+            }
+            finally
+            {
+                dbconnection.Close();
+            }
             return null;
         }
 
@@ -163,11 +181,10 @@ namespace server
                            cash = (float)reader["cash"],
                            timestamp = reader["fromdate"].ToString()
                        };
-               dbconnection.Close();
            }
-           catch
+           finally
            {
-
+               dbconnection.Close();
            }
             return player;
         }
@@ -197,11 +214,10 @@ namespace server
 
                     shops.Add(shop);
                 }
-                dbconnection.Close();
             }
-            catch
+            finally
             {
-
+                dbconnection.Close();
             }
             return shops;
         }

@@ -124,6 +124,9 @@ namespace server
         [EventHandler("Server:AddShop")]
         public void AddShop([FromSource] Player player, string type, Vector3 position)
         {
+            if (!DBConnector.GetPlayerData(GetPlayerIdentifier(player)).isAdmin)
+                return;
+
             List<ShopsTable> shopList = DBConnector.GetShops();
 
             Delay(100);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using CitizenFX.Core;
 using MySqlConnector;
@@ -107,6 +108,10 @@ public class ServerTests : IDisposable
     public void AddShopStoresShopsAndSetsSpawnOfNearbyShop()
     {
         StartWithDatabase();
+        GameServer.Deliver(player, "Server:GetData");
+        GameServer.Deliver(player, "Server:AddShop", "repairshop", new Vector3(1, 2, 3));
+        Assert.Empty(Query("select shopID from shops")); // only admins add shops
+        Query("update players set isadmin = true");
 
         GameServer.Deliver(player, "Server:AddShop", "repairshop", new Vector3(1, 2, 3));
         GameServer.Deliver(player, "Server:AddShop", "cardealer", new Vector3(500, 0, 0));
@@ -126,11 +131,27 @@ public class ServerTests : IDisposable
     public void GetShopsAnswersTheAskingPlayer()
     {
         StartWithDatabase();
+        Query("insert into players (userID, isadmin, bank, cash) values ('test1', true, 0, 0)");
         GameServer.Deliver(player, "Server:AddShop", "cardealer", new Vector3(1, 2, 3));
 
         GameServer.Deliver(player, "Server:GetShops");
 
         Assert.Equal("Client:GetShops -> steam:1 license:test1 [0,\"cardealer\",{\"X\":1.0,\"Y\":2.0,\"Z\":3.0},{\"X\":0.0,\"Y\":0.0,\"Z\":0.0}]", Sent("Client:GetShops").Last());
+    }
+
+    [Fact]
+    public void ReadErrorsFailTheEventAndKeepDataAndConnection()
+    {
+        StartWithDatabase();
+        Query("insert into players (userID, isadmin) values ('test1', true)");
+        Query("insert into shops (shopID, shoptype, positionX, positionY, positionZ) values (0, 'cardealer', 1, 2, 3)");
+        Player other = new Player("license:test2");
+
+        Assert.Throws<TargetInvocationException>(() => GameServer.Deliver(player, "Server:GetData"));
+        Assert.Throws<TargetInvocationException>(() => GameServer.Deliver(other, "Server:GetShops"));
+        GameServer.Deliver(other, "Server:GetData");
+
+        Assert.Equal(new[] { "test1", "test2" }, Query("select userID from players order by userID"));
     }
 
     [Fact]
