@@ -99,12 +99,7 @@ namespace server
                 }
             });
 
-            if(identifier == "")
-            {
-                return identifier;
-            }
-            else
-                return identifier;
+            return identifier;
         }
 
         // updates player money
